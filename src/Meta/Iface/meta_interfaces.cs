@@ -74,6 +74,34 @@ namespace Meta.Iface {
   }
 
   /// <summary>
+  /// The roles of a generated class, its base classes' roles included.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  public interface IMetaClassInfo : IMetaInfoAllRoles {
+  }
+
+  /// <summary>
+  /// The class info of the generated interface InterfaceType.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  public interface IMetaClassInfo<InterfaceType> : IMetaClassInfo {
+  }
+
+  /// <summary>
+  /// The info of the generated enumeration EnumType.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  public interface IMetaEnumInfo<EnumType> {
+  }
+
+  /// <summary>
+  /// An enumeration of meta model values; covariant, so an enumerable of a derived type serves as one of its base type.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  public interface IMetaEnumerable<out T> : IEnumerable<T> {
+  }
+
+  /// <summary>
   /// Simple interface for IEnumerable's that provide an additional count property.
   /// Most collections implement this interface.
   /// </summary>
@@ -178,6 +206,13 @@ namespace Meta.Iface {
     /// Additional role info (see asrcodegen)
     /// </summary>
     T GetAdditionalInfo<T>();
+  }
+
+  /// <summary>
+  /// A role info of an owner of type BaseType whose values are of type T.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  public interface IMetaRI<BaseType, T> : IMetaRI where BaseType : IMetaObjectInstance {
   }
 
   /// <summary>
@@ -295,6 +330,13 @@ namespace Meta.Iface {
   }
 
   /// <summary>
+  /// Represents a multivalue relationship: its value is the collection of the owner.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  public interface IMetaRICollection<BaseType, T> : IMetaRIHasValue<BaseType, IMetaCollectionInstance<T>> where BaseType : IMetaObjectInstance {
+  }
+
+  /// <summary>
   /// Represents a multivalue "simple" relationship.
   /// "Simple" means that the actual collection contains objects of the role info's type,
   /// no need for further casts.
@@ -399,6 +441,28 @@ namespace Meta.Iface {
     Action<RawType, T> RemoveRaw {
       get;
     }
+  }
+
+  /// <summary>
+  /// A single simple value: it can be read and set, also raw.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  internal interface IMetaRISimpleObjectRaw<BaseType,RawType,ValueType> : IMetaRIHasValueRaw<BaseType,RawType,ValueType>, IMetaRIHasSetValue<BaseType,ValueType> where BaseType : IMetaObjectInstance where RawType : BaseType {
+  }
+
+  /// <summary>
+  /// A single meta object: it can be read, and set only raw.
+  /// </summary>
+  [System.Runtime.InteropServices.ComVisible(false)]
+  internal interface IMetaRIMetaObjectRaw<BaseType,RawType,ValueType> : IMetaRIHasValueRaw<BaseType,RawType,ValueType> where BaseType : IMetaObjectInstance where RawType : BaseType {
+  }
+
+  [System.Runtime.InteropServices.ComVisible(false)]
+  internal interface IMetaRISimpleCollectionRaw<BaseType,RawType,T> : IMetaRICollectionRaw<BaseType,RawType,T>, IMetaRISimpleCollection<BaseType,T> where BaseType : IMetaObjectInstance where RawType : BaseType {
+  }
+
+  [System.Runtime.InteropServices.ComVisible(false)]
+  internal interface IMetaRIMetaCollectionRaw<BaseType,RawType,T> : IMetaRICollectionRaw<BaseType,RawType,T>, IMetaRIMetaCollection<BaseType,T> where BaseType : IMetaObjectInstance where RawType : BaseType where T : IMetaObjectInstance {
   }
 
   /// <summary>

@@ -102,13 +102,13 @@ namespace Meta.Impl
     }
 
     /// <summary>
-    /// The multi-type variants are used only for Global roles with at least one type registered
+    /// The multi-type variants are used only for Containment roles with at least one type registered
     /// through WithNewAsForType. In every other case the registered types are ignored.
     /// </summary>
     public override IMetaRI<BaseType, RoleType> Build()
     {
       RIRoleTypes<BaseType, RoleType> roleTypes = null;
-      if (mRoleType == RelationRole.Global && mInterfaceTypes.Count > 0)
+      if (mRoleType == RoleTypeEnum.Containment && mInterfaceTypes.Count > 0)
       {
         roleTypes = new RIRoleTypes<BaseType, RoleType>(mInterfaceTypes.ToArray(), mNewAsFunctions);
       }

@@ -23,8 +23,8 @@ namespace Meta.Impl
         {
             foreach (IMetaRI ri in mItem.MetaAllRoles)
             {
-                // Only Single roles are dispatched; roles of any other type are skipped.
-                if (ri.RoleType == MetaRoleType.Single)
+                // Only Containment roles are dispatched; roles of any other type are skipped.
+                if (ri.RoleType == RoleTypeEnum.Containment)
                 {
                     Helper.Accept(this, ri);
                 }

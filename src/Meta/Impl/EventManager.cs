@@ -6,6 +6,23 @@ using Meta.Iface;
 namespace Meta.Impl
 {
     /// <summary>
+    /// Holds the registrations for the change events of one tree. Both containers share one lock
+    /// object, so registration and notification of instances and collections serialize on it.
+    /// </summary>
+    internal class EventManager
+    {
+        internal readonly EventDelegatesContainer<IMetaObjectInstance, INotifyPropertyChanged, NotifyPropertyChangedDelegator> mInstancePropertyChanged;
+        internal readonly EventDelegatesContainer<IMetaCollectionInstance, INotifyCollectionChanged, NotifyCollectionChangedDelegator> mCollectionInstanceChanged;
+
+        public EventManager()
+        {
+            object l = new object();
+            mInstancePropertyChanged   = new EventDelegatesContainer<IMetaObjectInstance, INotifyPropertyChanged, NotifyPropertyChangedDelegator>(l);
+            mCollectionInstanceChanged = new EventDelegatesContainer<IMetaCollectionInstance, INotifyCollectionChanged, NotifyCollectionChangedDelegator>(l);
+        }
+    }
+
+    /// <summary>
     /// Binds one level to the manager's containers. The overload picks the property or the
     /// collection container by instance kind.
     /// </summary>

@@ -11,7 +11,8 @@ namespace Meta.Impl
     /// </summary>
     internal sealed class RIMetaCollectionMultTypes<BaseType, RawType, RoleType>
     	: RIBase<BaseType, RoleType>,
-    		Iface.IMetaRIMetaCollectionRaw<BaseType, RawType, RoleType>
+    		Iface.IMetaRIMetaCollectionRaw<BaseType, RawType, RoleType>,
+    		Iface.IMetaRIRoleTypes<BaseType, RoleType>
 		where BaseType : Iface.IMetaObjectInstance
 		where RawType : BaseType
 		where RoleType : Iface.IMetaObjectInstance
@@ -211,7 +212,8 @@ namespace Meta.Impl
     internal sealed class RIOptionalMetaObjectMultTypes<BaseType, RawType, RoleType>
     	: RIBase<BaseType, RoleType>,
     		Iface.IMetaRIMetaObjectRaw<BaseType, RawType, RoleType>,
-    		Iface.IMetaRIOptionalObjectRaw<BaseType, RawType>
+    		Iface.IMetaRIOptionalObjectRaw<BaseType, RawType>,
+    		Iface.IMetaRIRoleTypes<BaseType, RoleType>
 		where BaseType : Iface.IMetaObjectInstance
 		where RawType : BaseType
 		where RoleType : Iface.IMetaObjectInstance
@@ -323,7 +325,8 @@ namespace Meta.Impl
     /// </summary>
     internal sealed class RIMetaObjectMultTypes<BaseType, RawType, RoleType>
     	: RIBase<BaseType, RoleType>,
-    		Iface.IMetaRIMetaObjectRaw<BaseType, RawType, RoleType>
+    		Iface.IMetaRIMetaObjectRaw<BaseType, RawType, RoleType>,
+    		Iface.IMetaRIRoleTypes<BaseType, RoleType>
 		where BaseType : Iface.IMetaObjectInstance
 		where RawType : BaseType
 		where RoleType : Iface.IMetaObjectInstance

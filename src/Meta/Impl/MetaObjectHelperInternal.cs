@@ -5,7 +5,7 @@ using Meta.Iface;
 
 namespace Meta.Impl
 {
-    internal sealed class MetaObjectHelperInternal
+    internal static class MetaObjectHelperInternal
     {
         #region Methods
 
@@ -13,7 +13,7 @@ namespace Meta.Impl
         /// Roles are the public static fields whose type is IMetaRI or derives from it, including
         /// those inherited from base classes. Instance fields are not roles.
         /// </summary>
-        public static IEnumerable<FieldInfo> GetAllRoles(System.Type implType)
+        public static IEnumerable<FieldInfo> GetAllRoles(this System.Type implType)
         {
             return implType.GetFields(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
                            .Where(field => typeof(IMetaRI).IsAssignableFrom(field.FieldType));

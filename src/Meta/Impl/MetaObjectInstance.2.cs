@@ -6,7 +6,6 @@ using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Meta.Iface;
-using Neutral.Concurrency;
 using System.Xml.Serialization;
 
 namespace Meta.Impl
@@ -100,7 +99,7 @@ namespace Meta.Impl
             {
                 // Only composition roles own their values. Objects under other role types belong
                 // elsewhere and are left untouched.
-                if (item.RoleType == RoleTypeEnum.Composition)
+                if (item.RoleType == RoleTypeEnum.Containment)
                 {
                     Helper.Accept<Object>(allChildrenRemover, item);
                 }

@@ -54,6 +54,25 @@ namespace Meta.Impl
                 return additionalInfo;
             });
         }
+
+        /// <summary>
+        /// The factory replaces any earlier one for T, and a value already cached for T (a cached
+        /// default included) is dropped, so the next read runs the new factory.
+        /// </summary>
+        public void AddAdditionalInfo<T>(Func<T> additionalInfoBuilderFunc) {
+            System.Object obj;
+            mAdditionalInfoFuncs[typeof(T)] = additionalInfoBuilderFunc;
+            mAdditionalInfos.TryRemove(typeof(T), out obj);
+        }
+
+        /// <summary>
+        /// Afterwards T reads as default(T).
+        /// </summary>
+        public void RemoveAdditionalInfo<T>() {
+            System.Object obj;
+            mAdditionalInfoFuncs.Remove(typeof(T));
+            mAdditionalInfos.TryRemove(typeof(T), out obj);
+        }
     }
     internal abstract class RIBase : IMetaRI
     {
@@ -143,6 +162,16 @@ namespace Meta.Impl
         public T GetAdditionalInfo<T>()
         {
             return mAdditionalInfos.GetAdditionalInfo<T>();
+        }
+
+        public void AddAdditionalInfo<T>(Func<T> additionalInfoBuilderFunc)
+        {
+            mAdditionalInfos.AddAdditionalInfo(additionalInfoBuilderFunc);
+        }
+
+        public void RemoveAdditionalInfo<T>()
+        {
+            mAdditionalInfos.RemoveAdditionalInfo<T>();
         }
     }
 
