@@ -14,7 +14,7 @@ namespace Example
     {
         public static void Main()
         {
-            var project = new Project { Name = "demo" };
+            IProject project = new Project { Name = "demo" };
             var docs = project.AddNew("Items", typeof(IFolder));
             docs.SetValue("Name", "docs");
             var notes = docs.AddNew("Items", typeof(IItem));
