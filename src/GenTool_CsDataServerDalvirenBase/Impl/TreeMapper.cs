@@ -225,6 +225,12 @@ namespace GenTool_CsDataServerDalvirenBase.Impl {
               mSingleMappings.Add(v);
             }
           }, 1);
+
+          // The item's own entry becomes editable, as the multiple-mapping branch edits it in place.
+          IMapperTreeNode<MappedClass> mapperNode;
+          if(mMappings.TryGetValue(treeItem, out mapperNode)) {
+            mMappings[treeItem] = new MapperTreeNodeMultiple<MappedClass>(mapperNode.Mappings);
+          }
         }
 
         mSingleMappings.Remove(treeItem);
