@@ -22,12 +22,12 @@ namespace Tests
             low.For(item).Do(n => n.PropertyChanged += (s, e) => mCalls.Add("low " + e.PropertyName));
             high.For(item).Do(n => n.PropertyChanged += (s, e) => mCalls.Add("high " + e.PropertyName));
             low.For(item).Do(n => n.PropertyChanged += (s, e) => mCalls.Add("low again"));
-            low.For(mProject.Items).Do(n => n.CollectionChanged += (s, e) => mCalls.Add(e.Action + " " + ((Item)e.NewItems[0]).Name));
+            low.For(mProject.Items).Do(n => n.CollectionChanged += (s, e) => mCalls.Add(e.Action + " " + (e.NewItems[0] is Item)));
 
             item.Name = "a";
             mProject.AddNewItems().Name = "b";
 
-            Assert.Equal(new[] { "high Name", "low Name", "low again", "Add " }, mCalls);
+            Assert.Equal(new[] { "high Name", "low Name", "low again", "Add True" }, mCalls);
         }
 
         [Fact]
