@@ -75,7 +75,7 @@ namespace Example
         public static readonly IMetaRI NameRole = RoleInfoBuilder.newSimpleRoleBuilder<IItem, Item, string>()
             .WithName("Name").WithType(RoleTypeEnum.Containment).WithMultiplicity(1, 1)
             .WithGetValue(i => i.Name).WithSetValue((i, v) => i.Name = v)
-            .WithGetValueRaw(i => i.mName).WithSetValueRaw((i, v) => i.Name = v)
+            .WithGetValueRaw(i => i.mName).WithSetValueRaw((i, v) => i.mName = v)
             .Build();
 
         public static readonly IMetaClassInfo ClassInfo = new MetaClassInfo<IItem, Item>(new IMetaClassInfo[0]);
