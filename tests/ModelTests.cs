@@ -146,6 +146,21 @@ namespace Tests
             Assert.Throws<MetaClassException>(() => ((Folder)mSub).removeChildOwnerInfo(mNotes));
         }
 
+        private class LabelledFolder : Folder
+        {
+            public static readonly IMetaRI LabelRole = RoleInfoBuilder.newRoleBuilder<IFolder, LabelledFolder, IItem>()
+                .WithName("Label").WithType(RoleTypeEnum.Containment).WithMultiplicity(1, 1).WithGetValueRaw(f => f.Label).Build();
+
+            public readonly IItem Label = new Item();
+
+            public LabelledFolder()
+            {
+                setChildOwnerInfo(Label, LabelRole);
+            }
+
+            public override ICollection<IMetaRI> MetaAllRoles { get { return Folder.ClassInfo.MetaAllRoles.Concat(new[] { LabelRole }).ToList(); } }
+        }
+
         [Fact]
         public void DetachingClearsTheWholeSubtreeOnce()
         {
@@ -164,6 +179,14 @@ namespace Tests
 
             mProject.setChildOwnerInfo(mNotes, Folder.ItemsRole);
             Assert.Throws<MetaClassException>(() => mProject.removeChildOwnerInfo(mNotes));
+
+            // A mandatory child stays in its detached parent, detached itself.
+            var labelled = new LabelledFolder();
+            var inLabelled = labelled.AddNewItems();
+            mProject.setChildOwnerInfo(labelled, Folder.ItemsRole);
+            mProject.removeChildOwnerInfo(labelled);
+            Assert.True(labelled.Disposed && ((MetaObjectInstance)labelled.Label).Disposed && ((MetaObjectInstance)inLabelled).Disposed);
+            Assert.Null(labelled.Label.Owner);
         }
 
         [Fact]

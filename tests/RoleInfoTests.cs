@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using Example;
 using GenTool_CsDataServerDomDalviren4.Iface.Const;
 using Meta.Iface;
@@ -155,9 +157,14 @@ namespace Tests
         public void AdditionalInfoFactoryRunsOnce()
         {
             int runs = 0;
+            var started = new ManualResetEventSlim();
             var roleInfo = RoleInfoBuilder.newRoleBuilder<IFolder, Folder, IItem>().WithName("R").WithMultiplicity(0, 1)
-                .WithAdditionalInfo(() => { runs++; return new Marker { Value = 3 }; }).Build();
-            Assert.Same(roleInfo.GetAdditionalInfo<Marker>(), roleInfo.GetAdditionalInfo<Marker>());
+                .WithAdditionalInfo(() => { Interlocked.Increment(ref runs); started.Set(); Thread.Sleep(100); return new Marker { Value = 3 }; }).Build();
+            // A second reader comes while the first one's factory still runs.
+            var first = Task.Run(() => roleInfo.GetAdditionalInfo<Marker>());
+            started.Wait();
+            Assert.Same(roleInfo.GetAdditionalInfo<Marker>(), first.Result);
+            Assert.Same(first.Result, roleInfo.GetAdditionalInfo<Marker>());
             Assert.Equal(1, runs);
             Assert.Equal(0, roleInfo.GetAdditionalInfo<int>());
         }

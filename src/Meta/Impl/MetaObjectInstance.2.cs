@@ -226,13 +226,17 @@ namespace Meta.Impl
                 if (riOptional != null)
                 {
                     // An optional single child is dropped by clearing its Specified flag. A
-                    // mandatory one cannot be emptied, so the whole detach fails.
+                    // mandatory one cannot be emptied, so it stays in the detached parent and only
+                    // its own subtree is detached.
                     riOptional.SetSpecified((BaseType)mParent, false);
                 }
                 else
                 {
-                    // ERROR: can not remove object under a mandatory role; only removal via the 'delete' method is allowed
-                    throw new MetaClassException("Object is mandatory in parent and could not be removed.");
+                    ValueType child = roleInfo.GetValueRaw((RawType)mParent);
+                    if (child != null)
+                    {
+                        ((MetaObjectInstance)mParent).removeChildOwnerInfo(child);
+                    }
                 }
 
                 return null;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -16,7 +17,7 @@ namespace Meta.Impl
     internal sealed class GenericMethodCache
     {
         private MethodInfo mBaseMethod;
-        private Dictionary<Type[], MethodInfo> mGenericMethods = new Dictionary<Type[], MethodInfo>(new TypeArrayEqualityComparer());
+        private ConcurrentDictionary<Type[], MethodInfo> mGenericMethods = new ConcurrentDictionary<Type[], MethodInfo>(new TypeArrayEqualityComparer());
 
         public GenericMethodCache(MethodInfo baseMethod)
         {
@@ -31,13 +32,13 @@ namespace Meta.Impl
                 lock (mGenericMethods)
                 {
                     // Checked again under the lock so two threads racing on a new key do not both
-                    // Add it, which would throw ArgumentException.
+                    // make it. The read outside the lock is safe on the concurrent dictionary.
                     if (!mGenericMethods.TryGetValue(typeArguments, out method))
                     {
                         method = mBaseMethod.MakeGenericMethod(typeArguments);
                         // The caller's array becomes the key. Changing it afterwards would leave
                         // the entry under a stale hash.
-                        mGenericMethods.Add(typeArguments, method);
+                        mGenericMethods.TryAdd(typeArguments, method);
                     }
                 }
             }

@@ -40,19 +40,21 @@ namespace Meta.Impl
 
         public T GetAdditionalInfo<T>() {
             // The result is cached per type, so the factory runs at most once. If no factory is
-            // registered, default(T) is cached and returned.
-            return (T)mAdditionalInfos.GetOrAdd(typeof(T), t2 => {
-                T additionalInfo = default(T);
-                System.Object obj;
-                if (mAdditionalInfoFuncs.TryGetValue(t2, out obj)) {
-                    var gen = (Func<T>)obj;
-                    additionalInfo = gen();
-                    // The factory is removed once it has run, so the closure can be released.
-                    // GetOrAdd may still run this delegate concurrently for the same type.
-                    mAdditionalInfoFuncs.Remove(t2); // Free resources from closure
-                }
-                return additionalInfo;
-            });
+            // registered, default(T) is cached and returned. The lock keeps a second reader from
+            // running the factory again, or from caching default(T) once it has been removed.
+            lock (mAdditionalInfoFuncs) {
+                return (T)mAdditionalInfos.GetOrAdd(typeof(T), t2 => {
+                    T additionalInfo = default(T);
+                    System.Object obj;
+                    if (mAdditionalInfoFuncs.TryGetValue(t2, out obj)) {
+                        var gen = (Func<T>)obj;
+                        additionalInfo = gen();
+                        // The factory is removed once it has run, so the closure can be released.
+                        mAdditionalInfoFuncs.Remove(t2); // Free resources from closure
+                    }
+                    return additionalInfo;
+                });
+            }
         }
 
         /// <summary>
@@ -61,8 +63,10 @@ namespace Meta.Impl
         /// </summary>
         public void AddAdditionalInfo<T>(Func<T> additionalInfoBuilderFunc) {
             System.Object obj;
-            mAdditionalInfoFuncs[typeof(T)] = additionalInfoBuilderFunc;
-            mAdditionalInfos.TryRemove(typeof(T), out obj);
+            lock (mAdditionalInfoFuncs) {
+                mAdditionalInfoFuncs[typeof(T)] = additionalInfoBuilderFunc;
+                mAdditionalInfos.TryRemove(typeof(T), out obj);
+            }
         }
 
         /// <summary>
@@ -70,8 +74,10 @@ namespace Meta.Impl
         /// </summary>
         public void RemoveAdditionalInfo<T>() {
             System.Object obj;
-            mAdditionalInfoFuncs.Remove(typeof(T));
-            mAdditionalInfos.TryRemove(typeof(T), out obj);
+            lock (mAdditionalInfoFuncs) {
+                mAdditionalInfoFuncs.Remove(typeof(T));
+                mAdditionalInfos.TryRemove(typeof(T), out obj);
+            }
         }
     }
     internal abstract class RIBase : IMetaRI
