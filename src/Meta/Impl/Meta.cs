@@ -17,7 +17,7 @@ namespace Meta.Impl
 		where RawType : BaseType
 		where RoleType : Iface.IMetaObjectInstance
     {
-        #region IMRMetaCollectionX<BASE,RAW,ROLE> Members
+        #region IMetaRIMetaCollectionRaw<BaseType, RawType, RoleType> Members
 
         public Func<BaseType, Iface.IMetaCollectionInstance<RoleType>> GetValue { get; internal set; }
         public Func<BaseType, RoleType> AddNew { get; private set; }
@@ -28,13 +28,13 @@ namespace Meta.Impl
 
         #endregion
 
-        #region IMRObjectX<BASE,ROLE> Members
+        #region IMetaRIRoleTypes<BaseType, RoleType> Members
 
         /// <summary>
         /// RoleTypes is a delegate, not an array, so the set of allowed types is read each time it
         /// is called rather than fixed when the role info is built.
         /// </summary>
-        public System.Func<Type[]> RoleTypes { get; internal set; }
+        public Func<Type[]> RoleTypes { get; internal set; }
 
         #endregion
 
@@ -60,10 +60,9 @@ namespace Meta.Impl
         internal override Ret Accept<Ret>(Iface.ISpecializedRoleInfoVisitor<Ret> visitor)
         {
             // The visitor receives this object twice, once as the role info and once as its
-            // role-types view. The cast fixes which Visit overload binds. A multi-type collection
-            // always passes a non-null role-types argument, so the visitor can offer the Type list
-            // for NewAs.
-            return visitor.Visit(this, (Iface.IMetaRIRoleTypes<BaseType, RoleType>)this);
+            // role-types view. A multi-type collection always passes a non-null role-types
+            // argument, so the visitor can offer the Type list for NewAs.
+            return visitor.Visit(this, this);
         }
     }
 
@@ -96,7 +95,7 @@ namespace Meta.Impl
             this.RemoveRaw = removeRaw;
         }
 
-        #region IMRMetaCollectionX<BASE,RAW,ROLE> Members
+        #region IMetaRIMetaCollectionRaw<BaseType, RawType, RoleType> Members
 
         public Func<BaseType, Iface.IMetaCollectionInstance<RoleType>> GetValue { get; internal set; }
         public Func<BaseType, RoleType> AddNew { get; internal set; }
@@ -109,10 +108,9 @@ namespace Meta.Impl
         internal override Ret Accept<Ret>(Iface.ISpecializedRoleInfoVisitor<Ret> visitor)
         {
             // Passing null for the role-types argument, not a different overload, tells the
-            // visitor that this collection has one fixed role type. The typed null cast keeps
-            // overload resolution on the same Visit as the multi-type variant, so one visitor
-            // method serves both.
-            return visitor.Visit(this, (Iface.IMetaRIRoleTypes<BaseType, RoleType>)null);
+            // visitor that this collection has one fixed role type, so one visitor method serves
+            // both variants.
+            return visitor.Visit(this, null);
         }
     }
 
@@ -144,7 +142,7 @@ namespace Meta.Impl
             this.RemoveRaw = removeRaw;
         }
 
-        #region IMRSimpleCollectionX<BASE,RAW,ROLE> Members
+        #region IMetaRISimpleCollectionRaw<BaseType, RawType, RoleType> Members
 
         public Func<BaseType, Iface.IMetaCollectionInstance<RoleType>> GetValue { get; internal set; }
         public Action<BaseType, RoleType> Add { get; internal set; }
@@ -188,7 +186,7 @@ namespace Meta.Impl
             this.RemoveByIndexRaw = removeByIndexRaw;
         }
 
-        #region IMRPrimitiveCollectionX<BASE,RAW,ROLE> Members
+        #region IMetaRIPrimitiveCollectionRaw<BaseType, RawType, RoleType> Members
 
         public Func<BaseType, Iface.IMetaCollectionInstance<RoleType>> GetValue { get; internal set; }
         public Action<BaseType, RoleType> Add { get; internal set; }
@@ -227,7 +225,7 @@ namespace Meta.Impl
         public Action<RawType, bool> SetSpecifiedRaw { get; internal set; }
         public Func<BaseType, Type, RoleType> NewAs { get; internal set; }
 
-        #region IMRObjectX<BASE,ROLE> Members
+        #region IMetaRIRoleTypes<BaseType, RoleType> Members
 
         public Func<Type[]> RoleTypes { get; internal set; }
 
@@ -263,7 +261,7 @@ namespace Meta.Impl
             // The three arguments are the object itself, its optional view and its role-types
             // view. All are non-null here, so a visitor handling this overload may use
             // IsSpecified, SetSpecified and RoleTypes without checking for null.
-            return visitor.Visit(this, this, (Iface.IMetaRIRoleTypes<BaseType, RoleType>)this);
+            return visitor.Visit(this, this, this);
         }
     }
 
@@ -314,7 +312,7 @@ namespace Meta.Impl
             // The optional view is present and the role-types view is null. This is how the
             // visitor tells a single-type optional object from the multi-type one while reaching
             // the same Visit overload.
-            return visitor.Visit(this, this, (Iface.IMetaRIRoleTypes<BaseType, RoleType>)null);
+            return visitor.Visit(this, this, null);
         }
     }
 
@@ -336,7 +334,7 @@ namespace Meta.Impl
         public Action<RawType, RoleType> SetValueRaw { get; internal set; }
         public Func<BaseType, Type, RoleType> NewAs { get; internal set; }
 
-        #region IMRObjectX<BASE,ROLE> Members
+        #region IMetaRIRoleTypes<BaseType, RoleType> Members
 
         public Func<Type[]> RoleTypes { get; internal set; }
 
@@ -361,10 +359,10 @@ namespace Meta.Impl
 
         internal override Ret Accept<Ret>(Iface.ISpecializedRoleInfoVisitor<Ret> visitor)
         {
-            // The optional argument is a typed null because this role is always present, so the
-            // visitor must not call IsSpecified or SetSpecified on it. The role-types argument is
-            // non-null because creation goes through NewAs with a chosen Type.
-            return visitor.Visit(this, (Iface.IMetaRIOptionalObjectRaw<BaseType, RawType>)null, (Iface.IMetaRIRoleTypes<BaseType, RoleType>)this);
+            // The optional argument is null because this role is always present, so the visitor
+            // must not call IsSpecified or SetSpecified on it. The role-types argument is non-null
+            // because creation goes through NewAs with a chosen Type.
+            return visitor.Visit(this, null, this);
         }
     }
 
@@ -395,10 +393,8 @@ namespace Meta.Impl
 
         internal override Ret Accept<Ret>(Iface.ISpecializedRoleInfoVisitor<Ret> visitor)
         {
-            // Both extra views are null: the role is neither optional nor multi-typed. The
-            // explicit casts are needed because a bare null would make the choice between Visit
-            // overloads ambiguous.
-            return visitor.Visit(this, (Iface.IMetaRIOptionalObjectRaw<BaseType, RawType>)null, (Iface.IMetaRIRoleTypes<BaseType, RoleType>)null);
+            // Both extra views are null: the role is neither optional nor multi-typed.
+            return visitor.Visit(this, null, null);
         }
     }
 
@@ -487,9 +483,9 @@ namespace Meta.Impl
 
         internal override Ret Accept<Ret>(Iface.ISpecializedRoleInfoVisitor<Ret> visitor)
         {
-            // A null optional view marks this simple value as always present. The cast keeps the
-            // call on the same two-argument Visit overload used by the optional simple object.
-            return visitor.Visit(this, (Iface.IMetaRIOptionalObjectRaw<BaseType, RawType>)null);
+            // A null optional view marks this simple value as always present, on the same Visit
+            // overload as the optional simple object.
+            return visitor.Visit(this, null);
         }
     }
 

@@ -111,7 +111,7 @@ namespace Meta.Impl
         #endregion
 
 
-        #region IMetaRoleInfo Members
+        #region IMetaRI Members
 
         public String Name { get; private set; }
 
@@ -150,7 +150,7 @@ namespace Meta.Impl
 
         public override bool Equals(object obj)
         {
-            var other = (obj as RIBase);
+            var other = obj as RIBase;
             if (other == null) return false;
 
             // OwnerType and the additional infos are not compared, so two roles that differ only
@@ -193,7 +193,7 @@ namespace Meta.Impl
             this.OwnerType = typeof(BaseType);
         }
 
-        #region IMetaRoleInfo Members
+        #region IMetaRI Members
         
         public override void Accept(IMetaRIVisitor visitor)
         {
@@ -311,14 +311,10 @@ namespace Meta.Impl
             var roleMethod = MetaObjectInstance.GetMethod(typeof(BaseType), checkMethod => {
                 // Finds whichever comes first, AddNew or Add. The parameter count then decides
                 // which delegate gets filled.
-                var result = ((checkMethod.Name.Equals("AddNew" + roleName) || checkMethod.Name.Equals("Add" + roleName)));
-                return result;
+                return checkMethod.Name.Equals("AddNew" + roleName) || checkMethod.Name.Equals("Add" + roleName);
             });
 
-            var removeMethod = MetaObjectInstance.GetMethod(typeof(BaseType), checkMethod => {
-                var result = (checkMethod.Name.Equals("Remove" + roleName));
-                return result;
-            });
+            var removeMethod = MetaObjectInstance.GetMethod(typeof(BaseType), checkMethod => checkMethod.Name.Equals("Remove" + roleName));
 
             var result = new RICollection<BaseType, RoleType>();
     
