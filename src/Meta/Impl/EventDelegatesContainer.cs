@@ -23,9 +23,9 @@ namespace Meta.Impl
         /// Registration, the handler changes made in Do and the snapshots taken here all serialize
         /// on that one object.
         /// </summary>
-        public EventDelegatesContainer(object l)
+        public EventDelegatesContainer(object sharedLock)
         {
-            mLock = l;
+            mLock = sharedLock;
         }
 
         public IEventRegistratorFinal<I> For(K instance, int level)

@@ -16,9 +16,9 @@ namespace Meta.Impl
 
         public EventManager()
         {
-            object l = new object();
-            mInstancePropertyChanged   = new EventDelegatesContainer<IMetaObjectInstance, INotifyPropertyChanged, NotifyPropertyChangedDelegator>(l);
-            mCollectionInstanceChanged = new EventDelegatesContainer<IMetaCollectionInstance, INotifyCollectionChanged, NotifyCollectionChangedDelegator>(l);
+            object sharedLock = new object();
+            mInstancePropertyChanged   = new EventDelegatesContainer<IMetaObjectInstance, INotifyPropertyChanged, NotifyPropertyChangedDelegator>(sharedLock);
+            mCollectionInstanceChanged = new EventDelegatesContainer<IMetaCollectionInstance, INotifyCollectionChanged, NotifyCollectionChangedDelegator>(sharedLock);
         }
     }
 
@@ -53,9 +53,9 @@ namespace Meta.Impl
         internal readonly object mLock;
         private T notify;
 
-        public EventRegistratorFinal(object l, T notify)
+        public EventRegistratorFinal(object sharedLock, T notify)
         {
-            mLock = l;
+            mLock = sharedLock;
             this.notify = notify;
         }
 

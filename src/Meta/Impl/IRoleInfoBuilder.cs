@@ -16,7 +16,7 @@ namespace Meta.Impl
 		BuilderType WithName(string name);
 		BuilderType WithType(RoleTypeEnum roleType);
 		/// <summary>
-		/// The shown code sets no ordering or range check between minOccurs and maxOccurs.
+		/// No ordering or range check is made between minOccurs and maxOccurs.
 		/// </summary>
 		BuilderType WithMultiplicity(int minOccurs, int maxOccurs);
 		BuilderType WithGetValue(Func<BaseType, RoleType> getValueFunc);
