@@ -204,7 +204,7 @@ namespace GenTool_CsDataServerDalvirenBase.Impl
         i = absolutePath.IndexOf("\\..\\");
       }
 
-      return absolutePath = Path.GetFullPath(absolutePath);
+      return Path.GetFullPath(absolutePath);
     }
 
     /// <summary>

@@ -37,7 +37,7 @@ namespace GenTool_CsDataServerDalvirenBase.Impl
     /// </summary>
     object IDsCollection.this[int index]
     {
-      get { return (T)this[index]; }
+      get { return this[index]; }
     }
 
     /// <summary>

@@ -66,7 +66,6 @@ namespace GenTool_CsDataServerDalvirenBase.Impl {
       // that already has it down to treeItem, so each level on that path lists it.
       if(GetMultipleMappingsAllowedInternal(treeItem)) {
         List<IMetaObjectInstance> parents = GetNotMappedContainmentChain(treeItem, mapping);
-        IList<MappedClass> mappings = new List<MappedClass>();
         foreach(IMetaObjectInstance parent in parents) {
           IMapperTreeNode<MappedClass> mapperNode;
           if(!mMappings.TryGetValue(parent, out mapperNode)) {
@@ -76,7 +75,7 @@ namespace GenTool_CsDataServerDalvirenBase.Impl {
             mMappings.Add(parent, mapperNode);
           }
 
-          mappings = mapperNode.Mappings;
+          IList<MappedClass> mappings = mapperNode.Mappings;
           // Children get their own copy of the parent's set before the mapping is added, so the
           // added mapping does not reach siblings through inheritance.
           PropagateToChildren(parent);
@@ -115,7 +114,7 @@ namespace GenTool_CsDataServerDalvirenBase.Impl {
       // inherited.
       IList<IMetaObjectInstance> parentsWithSameMapping = new List<IMetaObjectInstance>();
 
-      IList<IMetaObjectInstance> parents = new List<IMetaObjectInstance> { treeItem }.ToList();
+      IList<IMetaObjectInstance> parents = new List<IMetaObjectInstance> { treeItem };
       while(parents.Count > 0) {
         List<IMetaObjectInstance> nextParents = new List<IMetaObjectInstance>();
         foreach(IMetaObjectInstance parent in parents) {

@@ -37,7 +37,6 @@ namespace Meta.Helper
             uint level = 0;
             while (level < levels && currentLevelObjects.Any())
             {
-                Action<IMetaObjectInstance> nextLevelAction = null;
                 if (levels < uint.MaxValue)
                 {
                     ++level;
@@ -47,7 +46,7 @@ namespace Meta.Helper
                 // level still reach action but are not queued. Example with levels = 2: the pass
                 // with level 1 queues children, and the pass with level 2 acts on grandchildren
                 // without queuing them.
-                nextLevelAction = child =>
+                Action<IMetaObjectInstance> nextLevelAction = child =>
                     {
                         if (level < levels)
                         {

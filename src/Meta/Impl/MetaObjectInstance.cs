@@ -149,8 +149,7 @@ namespace Meta.Impl
             if (this.Owner == null) throw new MetaClassException("Object not contained in model.");
             if (this.OwnerRoleInfo == null) throw new MetaClassException("Object not has no valid role information.");
 
-            IMetaObjectInstance child = this;
-            Helper.Accept<Object>(new Remover(Owner, child), this.OwnerRoleInfo);
+            Helper.Accept<Object>(new Remover(Owner, this), this.OwnerRoleInfo);
         }
 
         #endregion
@@ -165,7 +164,7 @@ namespace Meta.Impl
         {
             // Scans the interface itself plus all inherited interfaces, because members declared
             // on a base interface are not returned by GetMethods on the derived one.
-            var allReturnTypes = new[] { interfaceType }.AsEnumerable().Concat(interfaceType.GetInterfaces()).Select(
+            var allReturnTypes = new[] { interfaceType }.Concat(interfaceType.GetInterfaces()).Select(
                 type => GetReturnTypesForMethodsOfInterface(type, methodName, paramCount)
             );
 

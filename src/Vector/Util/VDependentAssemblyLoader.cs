@@ -42,7 +42,7 @@ namespace Vector.Util
 
       if (!Path.IsPathRooted(searchDirectory))
       {
-        searchDirectory = Path.Combine((Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)), searchDirectory);
+        searchDirectory = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), searchDirectory);
       }
 
       mAllowNewer = allowNewer;
@@ -60,12 +60,12 @@ namespace Vector.Util
     {
       AssemblyName assemblyName = new AssemblyName(args.Name);
 
-      Assembly[] assemblies = (AppDomain.CurrentDomain).GetAssemblies();
+      Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
       foreach (Assembly assembly in assemblies)
       {
         if (assemblyName.Name.Equals(assembly.GetName().Name, StringComparison.InvariantCultureIgnoreCase))
         {
-          int compareResult = (assembly.GetName().Version).CompareTo(assemblyName.Version);
+          int compareResult = assembly.GetName().Version.CompareTo(assemblyName.Version);
           // && binds tighter than ||, so an equal version is always accepted and a newer one only
           // with mAllowNewer. A request without a version compares as older than any version.
           if (compareResult == 0 || compareResult > 0 && mAllowNewer)
